@@ -5,7 +5,6 @@ using System.Text.RegularExpressions;
 using RecordWeight.Config;
 using KafkaQueue.Config;
 using KafkaConfig = KafkaQueue.Config;
-using KafkaQueue.SourceReader;
 using RecordWeight.Wrappers;
 using KafkaQueue.Clients;
 

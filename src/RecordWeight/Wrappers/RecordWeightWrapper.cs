@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using KafkaQueue.Implementations;
-using KafkaQueue.Utils;
 
 namespace RecordWeight.Wrappers {
     /// <summary>
