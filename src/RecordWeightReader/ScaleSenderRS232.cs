@@ -82,7 +82,7 @@ namespace RecordWeightReader
             else if(!String.IsNullOrEmpty(ScaleSenderRS232._scaleValues.GetStartWord()))
             {
                 String startWord = ScaleSenderRS232._scaleValues.GetStartWord();
-                var wIndex = input.IndexOf(startWord);
+                var wIndex = input.IndexOf(startWord, StringComparison.Ordinal);
                 if(wIndex>=0)
                     return input.Substring(wIndex).Replace(startWord,"");
             }
