@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using System.Globalization;
 using System.IO.Ports;
 using System.Text.RegularExpressions;
 using RecordWeight.Config;
@@ -126,9 +127,9 @@ namespace RecordWeightReader
                 {
                     try
                     {
-                        // Parsing uses the current culture, so the decimal separator depends on
-                        // machine settings; a failure is caught below and nothing is sent.
-                        var weight = Double.Parse(cutInput);
+                        // The scale sends a dot as decimal separator, whatever the machine's culture;
+                        // a failure is caught below and nothing is sent.
+                        var weight = Double.Parse(cutInput, CultureInfo.InvariantCulture);
                         Console.WriteLine("Weight=**" + screenInput + "** (" + weight + ")");
                         _sender.Send(RecordWeightWrapper.newInstance()
                             .WithDocumentKey("record_weight")

@@ -23,13 +23,14 @@ namespace RecordWeight.Tests
         [Fact]
         public void FramedReadingIsPublished()
         {
-            var (program, broker) = StartReader("\"start_character\": 2, \"end_character\": 3");
+            // A culture with a decimal comma must still read the scale's decimal dot.
+            var (program, broker) = StartReader("\"start_character\": 2, \"end_character\": 3", "de_DE.UTF-8");
             Write("hello\r\n");
             WaitFor(program, "Stream readed not match");
             Write("\u0002ST,GS,+  1x.345kg\r\u0003");
             WaitFor(program, "Exception caught");
             Write("\u0002ST,GS,+  12.345kg\r\u0003");
-            WaitFor(program, "Weight=**12.345kg** (12.345)");
+            WaitFor(program, "Weight=**12.345kg** (12,345)");
             WaitFor(broker, "display_weight");
             Assert.Equal(Record, broker.ToString().Trim());
         }
@@ -38,7 +39,7 @@ namespace RecordWeight.Tests
         public void StartMarkerAloneReadingIsPublished()
         {
             // A blank end marker (line feed) leaves the start marker alone.
-            var (program, broker) = StartReader("\"start_character\": 2, \"end_character\": 10");
+            var (program, broker) = StartReader("\"start_character\": 2, \"end_character\": 10", "C.UTF-8");
             Write("ST,GS,+  12.345kg\r\n");
             WaitFor(program, "Stream readed not match");
             Write("\u0002ST,GS,+  12.345kg\r\n");
@@ -47,7 +48,7 @@ namespace RecordWeight.Tests
             Assert.Equal(Record, broker.ToString().Trim());
         }
 
-        private (StringBuilder, StringBuilder) StartReader(string markers)
+        private (StringBuilder, StringBuilder) StartReader(string markers, string locale)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -75,15 +76,19 @@ namespace RecordWeight.Tests
                 + " \"stop_bits\": \"One\", \"parity\": \"None\", \"flow_control\": \"None\", " + markers + ","
                 + " \"start_cut_position\": 9, \"end_cut_position\": 15,"
                 + " \"start_cut_screen_position\": 9, \"end_cut_screen_position\": 17}}");
-            var program = Start("dotnet", typeof(ScaleSenderRS232).Assembly.Location + " " + settings);
+            var program = Start("dotnet", typeof(ScaleSenderRS232).Assembly.Location + " " + settings, locale);
             WaitFor(program, "Waiting...");
             return (program, broker);
         }
 
-        private StringBuilder Start(string fileName, string arguments)
+        private StringBuilder Start(string fileName, string arguments, string locale = null)
         {
             var output = new StringBuilder();
             var process = new Process { StartInfo = new ProcessStartInfo(fileName, arguments) { RedirectStandardOutput = true } };
+            if (locale != null)
+            {
+                process.StartInfo.Environment["LC_ALL"] = locale;
+            }
             process.OutputDataReceived += (sender, e) =>
             {
                 lock (output)
