@@ -5,7 +5,6 @@ using System.IO.Ports;
 using System.Text.RegularExpressions;
 using RecordWeight.Config;
 using KafkaQueue.Config;
-using KafkaConfig = KafkaQueue.Config;
 using RecordWeight.Wrappers;
 using KafkaQueue.Clients;
 
@@ -71,7 +70,7 @@ namespace RecordWeightReader
             // earlier one.
             if (ScaleSenderRS232._regexPattern != null)
             {
-                var reg = new System.Text.RegularExpressions.Regex(ScaleSenderRS232._regexPattern);
+                var reg = new Regex(ScaleSenderRS232._regexPattern);
                 var matches = reg.Matches(input);
                 if (matches.Count > 0) 
                 {

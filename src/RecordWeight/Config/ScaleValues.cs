@@ -1,11 +1,10 @@
 using System;
 using System.IO.Ports;
 using KafkaQueue.Config;
-using KafkaConfig = KafkaQueue.Config;
 
 namespace RecordWeight.Config
 {
-    public class ScaleValues : KafkaConfig.BaseConfigValues
+    public class ScaleValues : BaseConfigValues
     {
         public Scale scale { get; set; }
         public Scale GetScale()
